@@ -127,9 +127,12 @@ public class AIManager : MonoBehaviour {
         "tagaaaaaal"
     });
 
+    void Awake() {
+        Instance = this;
+    }
+
     void Start() {
         b = Board.Instance;
-        Instance = this;
     }
 
     /// <summary>

@@ -333,7 +333,7 @@ public class GameManager : MonoBehaviour {
 		if(string.IsNullOrEmpty(usr))
 		{
 			switch (who) {
-			case SwitchUser.Dramedex:
+			case SwitchUser.Tope:
 				usr = "PlayerOne";
 				PlayerPrefs.SetString("UserId", "123");
 				break;
@@ -341,7 +341,7 @@ public class GameManager : MonoBehaviour {
 				usr = "PlayerTwo";
 				PlayerPrefs.SetString("UserId", "124");
 				break;
-			case SwitchUser.Ellavo:
+			case SwitchUser.Juvy:
 				usr = "PlayerThree";
 				PlayerPrefs.SetString("UserId", "125");
 				break;
@@ -471,6 +471,9 @@ public class GameManager : MonoBehaviour {
 	}
 
 	public void CreateDialog (string dialogTxt, UnityAction btn0 = null, UnityAction btn1 = null, string btnTxt0 = "OK", string btnTxt1 = "Cancel", bool withBtns = true) {
+		if (sm == null) {
+			sm = SoundManager.Instance;
+		}
 		if(withBtns) {
 			sm.PlayDialog();
 		}
