@@ -13,8 +13,9 @@ public class LunaAI : PieceAI {
 	public int nearestTargetDistance;
 	public bool canMoveUp, canMoveDown, canMoveLeft, canMoveRight, isMovable;
 	/// <summary>
-	/// MoveFront's priority. The opening coin picks the flank that advances first: the right-hand
-	/// columns when set, else the left-hand ones.
+	/// MoveFront's priority, which it compares with the piece before in the list. Only the front row
+	/// (y 5) starts with one, so the front advances first; the opening coin picks the flank: rising to
+	/// the right when set, so the rightmost movable front piece goes, else falling, so the first piece goes.
 	/// </summary>
 	public int moveMe;
 
@@ -23,7 +24,7 @@ public class LunaAI : PieceAI {
 		this.position = position;
 		val = value;
 		Id = id;
-		moveMe = billyFoFlag ? (int)position.x : 8 - (int)position.x;
+		moveMe = (int)position.y == 5 ? (billyFoFlag ? (int)position.x : 8 - (int)position.x) : 0;
 	}
 
 	public void ResetMovable () {
