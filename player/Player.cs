@@ -138,7 +138,6 @@ public class Player
 			if (string.Equals(button.name, label, StringComparison.OrdinalIgnoreCase) || (text != null && string.Equals(text.text, label, StringComparison.OrdinalIgnoreCase)))
 			{
 				button.Press();
-				PrintDialogOnOpen();
 				Frames(1);
 				return true;
 			}
