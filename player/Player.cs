@@ -20,6 +20,7 @@ public class Player
 	{
 		this.scene = scene;
 		Engine.StartScene();
+		Engine.Frame();
 	}
 
 	public bool Running { get { return !Engine.QuitRequested; } }

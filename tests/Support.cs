@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Facebook.Unity;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Runs the player's scene in this process, its frames unpaced; the engine's state is one per process.
+static class Play
+{
+	public static readonly StringBuilder Output = new StringBuilder();
+
+	class Tee : TextWriter
+	{
+		readonly TextWriter inner = Console.Out;
+		public override Encoding Encoding { get { return Encoding.UTF8; } }
+		public override void Write(char value) { lock (Output) Output.Append(value); inner.Write(value); }
+		public override void Write(string value) { lock (Output) Output.Append(value); inner.Write(value); }
+	}
+
+	static Play() { Console.SetOut(new Tee()); }
+
+	public static Player Start(string prefs = null, SwitchUser who = SwitchUser.FB, int port = 1, string facebook = null)
+	{
+		lock (Output) Output.Clear();
+		StandInAccount.Id = facebook?.Split(':')[0];
+		StandInAccount.Name = facebook?.Split(':')[1];
+		PlayerPrefs.UseFile(prefs);
+		return new Player(Scene.Build("127.0.0.1", port, who)) { paced = false };
+	}
+
+	public static string Said() { lock (Output) return Output.ToString(); }
+
+	public static void Run(this Player p, params string[] commands)
+	{
+		foreach (string command in commands)
+			Assert.True(p.Execute(command), command + "\n" + p.Show() + Play.Said());
+	}
+
+	// Runs frames, a little paced so that sockets can answer, until the condition holds.
+	public static bool Until(this Player p, Func<bool> condition, float seconds = 20)
+	{
+		for (int i = 0; i < seconds * 30 && !condition(); i++)
+		{
+			p.Frames(1);
+			Thread.Sleep(2);
+		}
+		return condition();
+	}
+
+	public static bool Shows(this Player p, string text) { return p.Until(() => p.Show().Contains(text)); }
+
+	public static string TempFile() { return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".prefs"); }
+
+	public static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+}
+
+// A further player: the player program in a process of its own, fed commands on its standard input.
+sealed class OtherPlayer : IDisposable
+{
+	readonly Process process;
+	readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+	readonly StringBuilder seen = new StringBuilder();
+
+	public OtherPlayer(int port, string user)
+	{
+		string prefs = Play.TempFile();
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Player.dll")}\" --port {port} --user {user} --prefs \"{prefs}\"")
+		{
+			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
+		};
+		process = Process.Start(info);
+		process.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Add(e.Data); };
+		process.BeginOutputReadLine();
+	}
+
+	public void Do(params string[] commands)
+	{
+		foreach (string command in commands)
+			process.StandardInput.WriteLine(command);
+		process.StandardInput.Flush();
+	}
+
+	// Waits for output that holds text; the next call looks after it.
+	public bool Saw(string text, float seconds = 20)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		while (!seen.ToString().Contains(text))
+		{
+			if (!lines.TryTake(out string line, end - DateTime.UtcNow > TimeSpan.Zero ? end - DateTime.UtcNow : TimeSpan.Zero))
+				return false;
+			seen.AppendLine(line);
+		}
+		seen.Remove(0, seen.ToString().IndexOf(text) + text.Length);
+		return true;
+	}
+
+	public void Dispose()
+	{
+		if (!process.HasExited)
+		{
+			Do("quit");
+			if (!process.WaitForExit(5000))
+				process.Kill();
+		}
+	}
+}
