@@ -119,3 +119,74 @@ sealed class OtherPlayer : IDisposable
 		}
 	}
 }
+
+// Stands in the server's place for tests of the client's own handling: it answers pings, keeps what the
+// client sends and sends what a test gives it, as one read where it can.
+sealed class FakeServer : IDisposable
+{
+	readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+	readonly StringBuilder received = new StringBuilder();
+	NetworkStream stream;
+
+	public FakeServer()
+	{
+		listener.Start();
+		new Thread(Serve) { IsBackground = true }.Start();
+	}
+
+	public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+	void Serve()
+	{
+		try
+		{
+			while (true)
+			{
+				NetworkStream s = listener.AcceptTcpClient().GetStream();
+				lock (received) stream = s;
+				new Thread(() => Read(s)) { IsBackground = true }.Start();
+			}
+		}
+		catch (Exception) { }
+	}
+
+	void Read(NetworkStream s)
+	{
+		byte[] buffer = new byte[4096];
+		int n;
+		try
+		{
+			while ((n = s.Read(buffer, 0, buffer.Length)) > 0)
+			{
+				string data = Encoding.ASCII.GetString(buffer, 0, n);
+				lock (received) received.Append(data);
+				if (data.Contains("p|"))
+					Send("awol|+");
+			}
+		}
+		catch (Exception) { }
+	}
+
+	public void Send(string data)
+	{
+		byte[] bytes = Encoding.ASCII.GetBytes(data);
+		lock (received) stream?.Write(bytes, 0, bytes.Length);
+	}
+
+	public string Received() { lock (received) return received.ToString(); }
+
+	// The player logs in, is challenged by Foe, accepts, takes tap mode, gets ready and receives Foe's
+	// layout (27 values, Foe's rows 0-2 as GameUI sends them).
+	public void StartGame(Player p, string layout)
+	{
+		p.Run("press PLAY ONLINE");
+		Assert.True(p.Until(() => stream != null && Received().Contains("login|")));
+		Send("challenge|ROOM|Foe+");
+		Assert.True(p.Shows("Foe challenged you!"));
+		p.Run("press Accept", "wait 3", "press TAP", "press READY");
+		Send("arrBoard|9|Foe|ROOM|" + layout + "+");
+		Assert.True(p.Until(() => !Board.Instance.isSetup));
+	}
+
+	public void Dispose() { listener.Stop(); }
+}
