@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Facebook.Unity;
+using Server;
 using UnityEngine;
 using Xunit;
 
@@ -57,6 +58,13 @@ static class Play
 
 	public static bool Shows(this Player p, string text) { return p.Until(() => p.Show().Contains(text)); }
 
+	public static GameServer Server(int port = 0)
+	{
+		GameServer server = new GameServer(port) { PrintToConsole = false };
+		server.Start();
+		return server;
+	}
+
 	public static string TempFile() { return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".prefs"); }
 
 	public static int FreePort()
@@ -76,9 +84,11 @@ sealed class OtherPlayer : IDisposable
 	readonly BlockingCollection<string> lines = new BlockingCollection<string>();
 	readonly StringBuilder seen = new StringBuilder();
 
-	public OtherPlayer(int port, string user)
+	public OtherPlayer(int port, string user, string prefsJson = null)
 	{
 		string prefs = Play.TempFile();
+		if (prefsJson != null)
+			File.WriteAllText(prefs, prefsJson);
 		ProcessStartInfo info = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Player.dll")}\" --port {port} --user {user} --prefs \"{prefs}\"")
 		{
 			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
@@ -107,6 +117,23 @@ sealed class OtherPlayer : IDisposable
 		}
 		seen.Remove(0, seen.ToString().IndexOf(text) + text.Length);
 		return true;
+	}
+
+	// Its screen after the given seconds of frames.
+	public string Screen(float after = 1)
+	{
+		Do("wait " + after, "show");
+		StringBuilder shown = new StringBuilder();
+		string line = "";
+		while (!line.StartsWith("Sounds:"))
+		{
+			Assert.True(lines.TryTake(out line, TimeSpan.FromSeconds(after + 20)));
+			seen.AppendLine(line);
+			if (line.StartsWith("View:"))
+				shown.Clear();
+			shown.AppendLine(line);
+		}
+		return shown.ToString();
 	}
 
 	public void Dispose()

@@ -15,7 +15,7 @@ namespace Server
     /// it logged in with (or named with p/pr after a reconnect); messages are routed by connection,
     /// never by the id field that the client sends.
     /// </summary>
-    public class GameServer
+    public class GameServer : IDisposable
     {
         private class Conn { public int Number; public TcpClient Tcp; public NetworkStream Stream; public string Id; }
 
@@ -33,9 +33,6 @@ namespace Server
         private readonly Dictionary<string, string[]> rooms = new Dictionary<string, string[]>(); // room -> { challenger, challenged }
         private readonly Dictionary<string, long> moveRelayed = new Dictionary<string, long>();  // receiver id -> timestamp
         private readonly List<string> log = new List<string>();
-
-        /// <summary>Raised for each log line ("recv ID: ...", "send ID: ...", notes).</summary>
-        public event Action<string> Logged;
 
         /// <summary>Whether log lines are also printed to standard output.</summary>
         public bool PrintToConsole { get; set; } = true;
@@ -74,6 +71,8 @@ namespace Server
                 acceptThread.Join(2000);
         }
 
+        public void Dispose() { Stop(); }
+
         /// <summary>A copy of every log line so far.</summary>
         public string[] LogLines() { lock (log) return log.ToArray(); }
 
@@ -83,7 +82,6 @@ namespace Server
                 log.Add(line);
             if (PrintToConsole)
                 lock (log) { Console.WriteLine(line); Console.Out.Flush(); }
-            Logged?.Invoke(line); // called with the server's lock held: a handler must not call back into the server
         }
 
         private void AcceptLoop()
