@@ -560,6 +560,12 @@ public class Board : MonoBehaviour
         // (-1,-1) resets the drag start to a square that is off the board.
         startDrag = Vector2.down + Vector2.left;
 
+        // The explosion's slider hint comes before the result, so that the result's dialog replaces it.
+        if (hasExplosion)
+            ProcessExplosion(attackerDead, defenderDead, moveSet);
+        else
+            sm.PlayMove();
+
         if (moveSet[4] == -1)
             whoWon(false);
         else if (moveSet[5] == -1)
@@ -568,11 +574,6 @@ public class Board : MonoBehaviour
             whoWon(false);
         else if (!isWhiteTurn && flagTimer2)
             whoWon(false);
-
-        if (hasExplosion)
-            ProcessExplosion(attackerDead, defenderDead, moveSet);
-        else
-            sm.PlayMove();
 
         if (!isSetup)
         {

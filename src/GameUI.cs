@@ -335,7 +335,7 @@ public class GameUI : MonoBehaviour {
         if (input.text == string.Empty) { return; }
         // Online, the message is echoed and cleared only if the socket is connected; otherwise the
         // text stays for another try.
-        bool play = isAI ? true : c.socket.Connected;
+        bool play = isAI ? true : c.socket != null && c.socket.Connected;
         Send("pm|" + clientID + "|" + input.text);
         if (play) {  PrintPM(clientName + " : " + input.text); input.text = string.Empty; placeHolder.text = "Type Message"; }
     }

@@ -56,7 +56,7 @@ static class Play
 		return condition();
 	}
 
-	public static bool Shows(this Player p, string text) { return p.Until(() => p.Show().Contains(text)); }
+	public static bool Shows(this Player p, string text, float seconds = 20) { return p.Until(() => p.Show().Contains(text), seconds); }
 
 	public static GameServer Server(int port = 0)
 	{
@@ -202,15 +202,21 @@ sealed class FakeServer : IDisposable
 
 	public string Received() { lock (received) return received.ToString(); }
 
-	// The player logs in, is challenged by Foe, accepts, takes tap mode, gets ready and receives Foe's
-	// layout (27 values, Foe's rows 0-2 as GameUI sends them).
-	public void StartGame(Player p, string layout)
+	// The player logs in, is challenged by Foe, accepts, takes tap mode and gets ready.
+	public void Accept(Player p)
 	{
 		p.Run("press PLAY ONLINE");
 		Assert.True(p.Until(() => stream != null && Received().Contains("login|")));
 		Send("challenge|ROOM|Foe+");
 		Assert.True(p.Shows("Foe challenged you!"));
 		p.Run("press Accept", "wait 3", "press TAP", "press READY");
+	}
+
+	// Then Foe's layout: 27 values, as GameUI sends its rows 0-2, which become rows 7-5 here.
+	public void StartGame(Player p, string layout = "7,8,9,10,11,12,13,14,15,1,1,1,1,2,3,4,5,6,0,0,0,0,0,0,14,1,1")
+	{
+		if (Board.Instance == null)
+			Accept(p);
 		Send("arrBoard|9|Foe|ROOM|" + layout + "+");
 		Assert.True(p.Until(() => !Board.Instance.isSetup));
 	}

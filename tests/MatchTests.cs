@@ -1,0 +1,128 @@
+using UnityEngine;
+using Xunit;
+
+public class MatchTests
+{
+	const string FoeSetup = "{\"isSwipe\":0,\"arrBoard\":\"14,13,12,11,10,9,8,7,6,5,4,3,2,1,1,1,1,1,1,14,0,0,0,0,0,0,15\"}";
+
+	// PlayerOne here challenges PlayerTwo in a process of its own; both get ready.
+	static (Player, OtherPlayer) Match(Server.GameServer server)
+	{
+		Player p = Play.Start(who: SwitchUser.Tope, port: server.Port);
+		p.paced = true;
+		OtherPlayer other = new OtherPlayer(server.Port, "Sally", FoeSetup);
+		p.Run("press PLAY ONLINE");
+		other.Do("press PLAY ONLINE");
+		Assert.True(p.Shows("Free: PlayerTwo"));
+		p.Run("press PlayerTwo", "press YES");
+		Assert.True(other.Saw("challenged you!"));
+		other.Do("press Accept");
+		Assert.True(p.Until(() => Board.Instance != null));
+		p.Run("wait 3", "press TAP", "press READY");
+		Assert.Contains("Wait for opponent's setup.", p.Show());
+		Assert.True(other.Saw("Dialog: Opponent is ready. [OK]"));
+		other.Do("press READY");
+		Assert.True(p.Until(() => !Board.Instance.isSetup));
+		return (p, other);
+	}
+
+	static void Move(Player p, OtherPlayer other, string from, string to, string theirFrom, string theirTo)
+	{
+		p.Run("click " + from, "click " + to);
+		other.Do("wait 1", "click " + theirFrom, "click " + theirTo);
+		Assert.True(p.Until(() => Board.Instance.isWhiteTurn));
+		p.Run("wait 1");
+	}
+
+	[Fact]
+	public void OnlineMatchRunsToAResultOnBothBoards()
+	{
+		using Server.GameServer server = Play.Server();
+		(Player p, OtherPlayer other) = Match(server);
+		using OtherPlayer foe = other;
+		Assert.Equal(new[] { 15, 0, 0, 0, 0, 0, 0, 14, 1 }, Board.Instance.arrBoard[5]);
+		Assert.Equal(new[] { 6, 7, 8, 9, 10, 11, 12, 13, 14 }, Board.Instance.arrBoard[7]);
+		Assert.Contains("5 | ??  .  .  .  .  .  . ?? ??", p.Show());
+
+		p.Run("press CHAT", "type gg", "press X");
+		Move(p, other, "0 2", "0 3", "0 2", "0 3");
+		Assert.Contains("Last move: (8,5) -> (8,4)", p.Show());
+		string theirs = other.Screen();
+		Assert.Contains("4 |  .  .  .  .  .  .  .  . ??", theirs);
+		Assert.Contains("Chat: PlayerOne : gg", theirs);
+		Move(p, other, "0 3", "0 4", "0 3", "0 2");
+		p.Run("click 0 4", "click 0 5");
+		Assert.Contains("You win!", p.Show());
+		Assert.True(other.Saw("You lose!"));
+		Assert.Equal(1, Board.Instance.arrBoard[5][0]);
+		Assert.Null(Board.Instance.pieces[4, 0]);
+
+		p.Run("press REVEAL");
+		Assert.DoesNotContain("??", p.Show());
+		other.Do("press LOBBY");
+		p.Run("escape", "press YES");
+		Assert.True(p.Shows("Free: PlayerTwo"));
+		Assert.Contains("Free: PlayerOne", other.Screen(2));
+	}
+
+	[Fact]
+	public void ConnectionIsKeptUpWhenTheServerGoesAndComesBack()
+	{
+		Server.GameServer server = Play.Server();
+		(Player p, OtherPlayer other) = Match(server);
+		using OtherPlayer foe = other;
+		server.Stop();
+		Assert.True(p.Shows("Status: Server cannot be reached.", 30));
+		Assert.True(Board.Instance.isInputDisabled);
+		p.Run("press CHAT", "type still there");
+		Assert.Contains("still there", Client.Instance.msgQueue);
+
+		using Server.GameServer again = Play.Server(server.Port);
+		Assert.True(p.Until(() => !p.Show().Contains("Server cannot be reached.")));
+		Assert.True(p.Until(() => string.Join("\n", again.LogLines()).Contains("|still there")));
+	}
+
+	[Fact]
+	public void TurnTimersRunOutForTheSideWhoseTurnItIs()
+	{
+		using (FakeServer server = new FakeServer())
+		{
+			Player p = Play.Start(port: server.Port, who: SwitchUser.Tope);
+			server.StartGame(p);
+			Assert.True(p.Shows("Sorry, time's up!", 130));
+		}
+		using (FakeServer server = new FakeServer())
+		{
+			Player p = Play.Start(port: server.Port, who: SwitchUser.Tope);
+			server.StartGame(p);
+			p.Run("click 0 2", "click 0 3");
+			Assert.True(p.Shows("Opponent did not respond or may have been disconnected.", 130));
+		}
+	}
+
+	[Fact]
+	public void ClientIgnoresBadLayoutsRepeatedMovesAndAllButTheLastTimer()
+	{
+		using FakeServer server = new FakeServer();
+		Player p = Play.Start(port: server.Port, who: SwitchUser.Tope);
+		server.Accept(p);
+		server.Send("arrBoard|9|Foe|ROOM|1,2,3+");
+		server.Send("arrBoard|9|Foe|ROOM|16,8,9,10,11,12,13,14,15,1,1,1,1,2,3,4,5,6,0,0,0,0,0,0,14,1,1+");
+		server.Send("arrBoard|9|Foe|ROOM|7,8,9,10,11,12,13,14,15,1,1,1,1,2,3,4,5,6,1,0,0,0,0,0,14,1,1+");
+		p.Run("wait 1");
+		Assert.True(Board.Instance.isSetup);
+		server.StartGame(p);
+
+		p.Run("click 0 2", "click 0 3");
+		server.Send("timer|9|Foe|ROOM|5000+timer|9|Foe|ROOM|30000+");
+		Assert.True(p.Shows("Timer: 1:3"));
+		Assert.Equal(2, server.Received().Split("conf|123|timer").Length);
+		server.Send("move|9|Foe|ROOM|2,0,3,0,1,0+move|9|Foe|ROOM|2,0,3,0,1,0+");
+		Assert.True(p.Until(() => Board.Instance.isWhiteTurn));
+		p.Run("wait 1");
+		Assert.Equal(1, Board.Instance.arrBoard[4][8]);
+		Assert.Equal(0, Board.Instance.arrBoard[5][8]);
+		Assert.NotNull(Board.Instance.pieces[4, 8]);
+		Assert.DoesNotContain("Exception", Play.Said());
+	}
+}
