@@ -21,7 +21,7 @@ public class LobbyTests
 		Assert.True(p.Shows("Lobby: PlayerOne joined."));
 		using (OtherPlayer other = new OtherPlayer(server.Port, "Sally"))
 		{
-			other.Do("press PLAY ONLINE");
+			other.LogIn();
 			Assert.True(p.Shows("Free: PlayerTwo"));
 			Assert.Contains("Lobby: PlayerTwo joined.", p.Show());
 			string screen = other.Screen(4);
@@ -57,7 +57,7 @@ public class LobbyTests
 		using GameServer server = Play.Server();
 		Player p = LogIn(server);
 		using OtherPlayer other = new OtherPlayer(server.Port, "Sally");
-		other.Do("press PLAY ONLINE");
+		other.LogIn();
 		Assert.True(p.Shows("Free: PlayerTwo"));
 		p.Run("type hello", "type ");
 		Assert.True(p.Shows("Lobby: PlayerOne : hello"));
@@ -72,8 +72,8 @@ public class LobbyTests
 		Player p = LogIn(server);
 		using OtherPlayer other = new OtherPlayer(server.Port, "Sally");
 		using OtherPlayer third = new OtherPlayer(server.Port, "Juvy");
-		other.Do("press PLAY ONLINE");
-		third.Do("press PLAY ONLINE");
+		other.LogIn();
+		third.LogIn();
 		Assert.True(p.Shows("Free: PlayerThree"));
 		Assert.True(p.Shows("Free: PlayerTwo"));
 		foreach (string end in new[] { "Decline", "Cancel", "timeout", "Accept" })

@@ -12,7 +12,7 @@ public class MatchTests
 		p.paced = true;
 		OtherPlayer other = new OtherPlayer(server.Port, "Sally", FoeSetup);
 		p.Run("press PLAY ONLINE");
-		other.Do("press PLAY ONLINE");
+		other.LogIn();
 		Assert.True(p.Shows("Free: PlayerTwo"));
 		p.Run("press PlayerTwo", "press YES");
 		Assert.True(other.Saw("challenged you!"));

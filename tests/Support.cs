@@ -119,6 +119,12 @@ sealed class OtherPlayer : IDisposable
 		return true;
 	}
 
+	public void LogIn()
+	{
+		Do("press PLAY ONLINE");
+		Assert.True(Saw("Client:avail|"));
+	}
+
 	// Its screen after the given seconds of frames.
 	public string Screen(float after = 1)
 	{
