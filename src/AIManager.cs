@@ -366,7 +366,7 @@ public class AIManager : MonoBehaviour {
     void UpdateGuesses(bool targetDead, bool lunaDead, int[] moveSet) {
 
         if (targetDead == true && lunaDead == true) {
-            if (myOrigVal > 8) {
+            if (myOrigVal > 8 && myOrigVal < 14) {
                 ChatAI(5);
             } else if (myOrigVal == 14) {
                 ChatAI(4);
@@ -977,7 +977,7 @@ public class AIManager : MonoBehaviour {
         int fX = (int)f.position.x;
         int fY = (int)f.position.y;
         while (canFinish && i < targetCount) {
-            if (fY < GetDistance(f.targets[i].position, new Vector2(fY,0.0f))) {
+            if (fY < GetDistance(f.targets[i].position, new Vector2(fX,0.0f))) {
                 i++;
             } else {
                 canFinish = false;
@@ -998,7 +998,7 @@ public class AIManager : MonoBehaviour {
             return true;
         }
 
-        return canFinish;
+        return false;
     }
 
     bool CheckEatFlag() {

@@ -5,6 +5,8 @@ using Xunit;
 
 public class ComputerTests
 {
+	const int Seed = 5;
+
 	static Player StartComputerGame(string prefs = null, string mode = "TAP")
 	{
 		Player p = Play.Start(prefs);
@@ -14,13 +16,44 @@ public class ComputerTests
 		return p;
 	}
 
+	static bool Over(Player p) { return p.Show().Contains("You win!") || p.Show().Contains("You lose!"); }
+
 	static int Count(string screen, string text) { return screen.Split(text).Length - 1; }
 
-	// Your move, then the computer's after its wait; false when the game has ended.
-	static bool Turn(Player p, string from, string to)
+	[Fact]
+	public void AGameAgainstTheComputerRunsToItsResult()
 	{
-		p.Run("click " + from, "click " + to);
-		return p.Until(() => Board.Instance.isWhiteTurn || p.Show().Contains("You "), 60);
+		Player p = Play.Start();
+		UnityEngine.Random.InitState(Seed);
+		System.Random human = new System.Random(Seed);
+		p.Run("press PLAY COMPUTER", "wait 3");
+		Assert.Contains("Dialog:  [SWIPE] [TAP]", p.Show());
+		p.Run("press TAP", "click 0 0", "click 1 0", "wait 1", "press READY");
+		Assert.Equal(21, Count(p.Show().Substring(0, p.Show().IndexOf("4 |")), "??"));
+		Assert.Equal(new[] { 14, 15 }, Board.Instance.arrBoard[0].Take(2));
+		Board b = Board.Instance;
+		for (int moves = 0; !Over(p) && moves < 300; moves++)
+		{
+			p.Run("wait 0.6");
+			if (p.Show().Contains("Dialog:"))
+				p.Run("press OK");
+			var legal = (from y in Enumerable.Range(0, 8) from x in Enumerable.Range(0, 9) where b.pieces[y, x] != null && b.pieces[y, x].isWhitePiece
+				from d in new[] { (0, 1), (0, -1), (1, 0), (-1, 0) } let tx = x + d.Item1 let ty = y + d.Item2
+				where tx >= 0 && tx < 9 && ty >= 0 && ty < 8 && (b.pieces[ty, tx] == null || !b.pieces[ty, tx].isWhitePiece)
+				orderby b.pieces[ty, tx] == null ? human.Next(2) : 0 select x + " " + y + " " + tx + " " + ty).ToList();
+			string[] m = legal[human.Next(Math.Min(3, legal.Count))].Split(' ');
+			p.Run("click " + m[0] + " " + m[1], "click " + m[2] + " " + m[3], "wait 0.9");
+			Assert.True(!b.isWhiteTurn || Over(p));
+			for (int frame = 0; frame < 600 && !b.isWhiteTurn; frame++)
+				p.Frames(1);
+			Assert.True(b.isWhiteTurn || Over(p));
+		}
+		Assert.Matches("Dialog: You (win|lose)! / Do you want to go back to lobby or reveal opponents pieces\\? \\[LOBBY\\] \\[REVEAL\\]", p.Show());
+		Assert.Contains("Chat: Luna : ", p.Show());
+		p.Run("press REVEAL");
+		Assert.DoesNotContain("??", p.Show());
+		p.Run("escape", "press YES", "wait 3");
+		Assert.Equal("View: Home\nSounds: Powerful\n", p.Show());
 	}
 
 	[Fact]
