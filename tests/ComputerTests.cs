@@ -28,6 +28,7 @@ public class ComputerTests
 		System.Random human = new System.Random(Seed);
 		p.Run("press PLAY COMPUTER", "wait 3");
 		Assert.Contains("Dialog:  [SWIPE] [TAP]", p.Show());
+		Assert.Equal(0, p.scene.fadeImage.color.a);
 		p.Run("press TAP", "click 0 0", "click 1 0", "wait 1", "press READY");
 		Assert.Equal(21, Count(p.Show().Substring(0, p.Show().IndexOf("4 |")), "??"));
 		Assert.Equal(new[] { 14, 15 }, Board.Instance.arrBoard[0].Take(2));
