@@ -32,10 +32,6 @@ namespace UnityEngine.Events
             persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument, hasArgument = true });
         }
 
-        public int GetPersistentEventCount() { return persistentCalls.Count; }
-        public string GetPersistentMethodName(int index) { return persistentCalls[index].methodName; }
-        public Object GetPersistentTarget(int index) { return persistentCalls[index].target; }
-
         public abstract void RemoveAllListeners();
 
         // The wired argument where there is one, else the event's own value, else the parameter's default.
@@ -75,7 +71,6 @@ namespace UnityEngine.Events
         List<UnityAction> calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
         public override void RemoveAllListeners() { calls.Clear(); }
 
         public void Invoke()
@@ -91,7 +86,6 @@ namespace UnityEngine.Events
         List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
         public override void RemoveAllListeners() { calls.Clear(); }
 
         public void Invoke(T0 arg0)

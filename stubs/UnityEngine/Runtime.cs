@@ -9,34 +9,32 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None, Escape, Return }
+    public enum KeyCode { None, Escape }
 
     public static class Time
     {
         // A fixed step of 1/30 s a frame.
         public static float deltaTime { get { return 1f / 30f; } }
         public static float time { get; private set; }
-        public static int frameCount { get; private set; }
 
-        internal static void Advance() { frameCount++; time += deltaTime; }
-        internal static void Reset() { frameCount = 0; time = 0f; }
+        internal static void Advance() { time += deltaTime; }
+        internal static void Reset() { time = 0f; }
     }
 
     public static class Input
     {
-        static bool[] down = new bool[3], up = new bool[3], held = new bool[3];
+        static bool[] down = new bool[3], up = new bool[3];
         static KeyCode keyDown;
 
         public static Vector3 mousePosition { get; set; }
 
         public static bool GetMouseButtonDown(int button) { return down[button]; }
         public static bool GetMouseButtonUp(int button) { return up[button]; }
-        public static bool GetMouseButton(int button) { return held[button]; }
         public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && keyDown == key; }
 
         // Set by the player for the next frame.
-        public static void PressMouse(int button) { down[button] = held[button] = true; }
-        public static void ReleaseMouse(int button) { up[button] = true; held[button] = false; }
+        public static void PressMouse(int button) { down[button] = true; }
+        public static void ReleaseMouse(int button) { up[button] = true; }
         public static void PressKey(KeyCode key) { keyDown = key; }
 
         internal static void EndFrame()
@@ -65,7 +63,6 @@ namespace UnityEngine
     {
         public static void Log(object message) { Console.WriteLine(message); }
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-        public static void LogError(object message) { Console.WriteLine("Error: " + message); }
         public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
     }
 

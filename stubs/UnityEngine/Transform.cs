@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
@@ -14,7 +12,7 @@ namespace UnityEngine
         Vector3 local;
         Quaternion worldRotation = Quaternion.identity;
 
-        public Transform parent { get { return parentTransform; } set { SetParent(value); } }
+        public Transform parent { get { return parentTransform; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
 
@@ -26,7 +24,6 @@ namespace UnityEngine
 
         public Vector3 localPosition { get { return local; } set { local = value; } }
         public Quaternion rotation { get { return worldRotation; } set { worldRotation = value; } }
-        public Vector3 eulerAngles { get { return worldRotation.eulerAngles; } set { worldRotation = Quaternion.Euler(value); } }
         public Vector3 forward { get { return worldRotation * Vector3.forward; } }
 
         // Keeps the world position, as the engine does by default.
@@ -57,11 +54,10 @@ namespace UnityEngine
                 worldRotation = Quaternion.LookRotation(direction);
         }
 
-        public void LookAt(Transform target) { LookAt(target.position); }
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        // About the object's own axes.
+        public void Rotate(Vector3 eulers)
         {
-            worldRotation = relativeTo == Space.Self ? worldRotation * Quaternion.Euler(eulers) : Quaternion.Euler(eulers) * worldRotation;
+            worldRotation = worldRotation * Quaternion.Euler(eulers);
         }
 
         public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle)); }
