@@ -450,7 +450,7 @@ public class GameManager : MonoBehaviour {
 			return;
 
 		// Connected is read before sending, so the text is kept for retry if the socket was down.
-		bool tr = c.socket.Connected;
+		bool tr = c.socket != null && c.socket.Connected;
 		// '|' separates command fields, so it and '+' become spaces.
 		c.Send("chat|" + c.id + "|" + input.text.Replace('|',' ').Replace('+', ' '));
 
