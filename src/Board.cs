@@ -458,8 +458,8 @@ public class Board : MonoBehaviour
         for (int i = 0; i < 4; i++)
             moveSet[i] = (i % 2 == 0) ? 7 - moveSet[i] : 8 - moveSet[i];//reflect board
 
-        performMove(moveSet);
         gui.startTimer((short)0);
+        performMove(moveSet);
         Send("conf", gui.clientID + "|move");
     }
 

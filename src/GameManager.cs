@@ -236,9 +236,10 @@ public class GameManager : MonoBehaviour {
 				}
 			}
 		}
-		// Starting a board drops the pending cancel. Otherwise it fires once after 120 s.
+		// Starting a board, or the wait dialog closing (Cancel, decline), drops the pending cancel.
+		// Otherwise it fires once after 120 s.
 		if (cancelTimeout != null) {
-			if (b == null) {
+			if (b == null && dialog != null) {
 				twoMinsTimer -= Time.deltaTime;
 				if (twoMinsTimer < 0) {
 					twoMinsTimer = 120f;

@@ -100,9 +100,9 @@ public class GameUI : MonoBehaviour {
                 if (!isSliding) { s.value = Mathf.Lerp(s.value, .5f, .08f); }
             }
         }
-        // deltaTime does not cover time spent away, so the turn clock is rebuilt from saveTick.
+        // deltaTime does not cover time spent away, so a running turn clock is rebuilt from saveTick.
         if (homePressed) {
-            if (status == GameStatus.Player2) {
+            if (status == GameStatus.Player2 && timeoutSeconds > 0) {
                 long subbedMilSecs = DateTime.UtcNow.Ticks - saveTick;
                 // Ticks are 100 ns, so dividing by 10,000,000 gives seconds, e.g. 30 s away leaves
                 // 121 - 30 = 91. Convert.ToInt16 throws past 32767 seconds.
@@ -177,6 +177,8 @@ public class GameUI : MonoBehaviour {
 
     public void stopTimer()  {  timeoutSeconds = 0; timerText.text = "-:--";  }
     public void startTimer(string msDiff) {
+        // Only corrects a running clock, so after the result or a time-out it stays stopped.
+        if (timeoutSeconds <= 0) { return; }
         // Milliseconds held in a short, so values beyond 32767 throw.
         short d = System.Convert.ToInt16(msDiff.Trim());
         // Integer division, e.g. "2500" deducts 2 s and leaves 119.

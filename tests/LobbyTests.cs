@@ -91,6 +91,14 @@ public class LobbyTests
 				break;
 			Assert.True(p.Until(() => !p.Show().Contains("Dialog")));
 			Assert.DoesNotContain("Dialog", other.Screen());
+			if (end != "Cancel")
+				continue;
+			// The cancelled challenge's 120 s timeout must not close the challenge that came after it.
+			other.Do("press PlayerOne", "press YES");
+			Assert.True(p.Shows("Dialog: PlayerTwo challenged you!"));
+			p.Run("wait 121");
+			Assert.Contains("Dialog: PlayerTwo challenged you!", p.Show());
+			p.Run("press Decline");
 		}
 		Assert.True(p.Until(() => Board.Instance != null));
 		Assert.Contains("View: board", other.Screen(3));

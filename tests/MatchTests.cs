@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -65,16 +66,28 @@ public class MatchTests
 		Assert.Contains("Free: PlayerOne", other.Screen(2));
 	}
 
+	static int Pings(Server.GameServer server, string ping) { return server.LogLines().Count(l => l.StartsWith("recv " + Client.Instance.id + ": " + ping + "|")); }
+
 	[Fact]
-	public void ConnectionIsKeptUpWhenTheServerGoesAndComesBack()
+	public void ConnectionIsKeptUpWhenItDropsOrTheServerGoesAndComesBack()
 	{
 		Server.GameServer server = Play.Server();
 		(Player p, OtherPlayer other) = Match(server);
 		using OtherPlayer foe = other;
+		// Dropped just after a "pr", the new connection's first ping is a "p", which the queued message replaces.
+		int prs = Pings(server, "pr");
+		Assert.True(p.Until(() => Pings(server, "pr") > prs));
+		p.Run("press CHAT", "wait 0.5");
+		Client.Instance.socket.Client.Disconnect(false);
+		p.Run("type while dropped");
+		Assert.Contains("while dropped", Client.Instance.msgQueue);
+		bool arrived = false;
+		Assert.True(p.Until(() => arrived = arrived || other.Saw("|while dropped", 0)));
+
 		server.Stop();
 		Assert.True(p.Shows("Status: Server cannot be reached.", 30));
 		Assert.True(Board.Instance.isInputDisabled);
-		p.Run("press CHAT", "type still there");
+		p.Run("type still there");
 		Assert.Contains("still there", Client.Instance.msgQueue);
 
 		using Server.GameServer again = Play.Server(server.Port);
@@ -83,7 +96,7 @@ public class MatchTests
 	}
 
 	[Fact]
-	public void TurnTimersRunOutForTheSideWhoseTurnItIs()
+	public void TurnTimersRunOutForTheSideWhoseTurnItIsAndNotAfterTheResult()
 	{
 		using (FakeServer server = new FakeServer())
 		{
@@ -98,6 +111,29 @@ public class MatchTests
 			p.Run("click 0 2", "click 0 3");
 			Assert.True(p.Shows("Opponent did not respond or may have been disconnected.", 130));
 		}
+		// No time-out after a result, whether their move ends the match or one's own does and the server's timer follows.
+		foreach (bool byTheirMove in new[] { true, false })
+			using (FakeServer server = new FakeServer())
+			{
+				Player p = Play.Start(port: server.Port, who: SwitchUser.Tope);
+				server.StartGame(p, "7,8,9,10,11,12,13,14,0,1,1,1,1,2,3,4,5,6,15,0,0,0,0,0,14,1,1");
+				p.Run("click 0 2", "click 0 3");
+				server.Send("move|9|Foe|ROOM|2,0,3,0,1,0+");
+				Assert.True(p.Until(() => Board.Instance.isWhiteTurn));
+				p.Run("wait 1", "click 0 3", "click 0 4");
+				if (byTheirMove)
+					server.Send("move|9|Foe|ROOM|2,8,3,8,-1,1+");
+				else
+				{
+					server.Send("move|9|Foe|ROOM|3,0,4,0,1,0+");
+					Assert.True(p.Until(() => Board.Instance.isWhiteTurn));
+					p.Run("wait 1", "click 0 4", "click 0 5");
+					server.Send("timer|9|Foe|ROOM|500+");
+				}
+				Assert.True(p.Shows("You win!"));
+				p.Run("wait 1", "away 1", "press REVEAL", "wait 125");
+				Assert.DoesNotContain("Dialog", p.Show());
+			}
 	}
 
 	[Fact]

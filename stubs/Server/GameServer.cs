@@ -17,7 +17,7 @@ namespace Server
     /// </summary>
     public class GameServer : IDisposable
     {
-        private class Conn { public int Number; public TcpClient Tcp; public NetworkStream Stream; public string Id; }
+        private class Conn { public int Number; public TcpClient Tcp; public NetworkStream Stream; public string Id; public List<string> Held = new List<string>(); }
 
         private readonly object gate = new object();
         private readonly int requestedPort;
@@ -173,11 +173,20 @@ namespace Server
                 if (F(1).Length > 0)
                     Associate(c, F(1));
                 Write(c, "awol|"); // the client's switch has a no-op "awol" case
+                if (c.Id != null)
+                {
+                    // messages that came before the connection was named (a resent move, layout or chat)
+                    string[] held = c.Held.ToArray();
+                    c.Held.Clear();
+                    foreach (string h in held)
+                        Handle(c, h);
+                }
                 return;
             }
             if (c.Id == null)
             {
-                Log("ignored (connection has no id): " + msg);
+                Log("held until p or pr names the connection: " + msg);
+                c.Held.Add(msg);
                 return;
             }
             string me = c.Id;
