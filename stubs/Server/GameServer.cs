@@ -79,9 +79,10 @@ namespace Server
         private void Log(string line)
         {
             lock (log)
+            {
                 log.Add(line);
-            if (PrintToConsole)
-                lock (log) { Console.WriteLine(line); Console.Out.Flush(); }
+                if (PrintToConsole) { Console.WriteLine(line); Console.Out.Flush(); }
+            }
         }
 
         private void AcceptLoop()
