@@ -793,6 +793,7 @@ public class AIManager : MonoBehaviour {
                         ad = cY - 1 > -1 ? Pieces[cY - 1, aX] : null;
                         if (ad != null && ad.pType == PieceType.Luna) {
                             TryMove(ad.position, new Vector2(aX, cY), 1f);
+                            return true;
                         }
                     }
 
@@ -1257,6 +1258,8 @@ public class AIManager : MonoBehaviour {
                 else {
                     if (Evade(l))
                         return;
+                    // A failed evasion here must not leave moveExhausted set for the next CheckThreats.
+                    moveExhausted = false;
                 }
             }
         }

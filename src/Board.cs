@@ -86,9 +86,9 @@ public class Board : MonoBehaviour
         if (pcSlowMove != null)
         {
             Vector3 destination = pcSlowMove.destination - pcSlowMove.transform.position;
-            // Dividing by a delta-time term makes the step size depend on frame time; the final
-            // position is set by the Go timeout, not by arrival.
-            pcSlowMove.transform.position += destination / (45 * Time.deltaTime);
+            // Dividing by a delta-time term makes the step size depend on frame time, but never more
+            // than the rest of the way; the final position is set by the Go timeout.
+            pcSlowMove.transform.position += destination / Mathf.Max(1f, 45 * Time.deltaTime);
         }
         else
         {
@@ -147,6 +147,8 @@ public class Board : MonoBehaviour
     private IEnumerator Go(float wait)
     {
         yield return new WaitForSeconds(wait);
+        if (pcSlowMove != null)
+            pcSlowMove.transform.position = pcSlowMove.destination;
         pcSlowMove = null;
     }
 
@@ -352,7 +354,7 @@ public class Board : MonoBehaviour
                             allowed = true;
                             // When the target holds an own piece the move fails, and in click mode
                             // that piece becomes the new selection.
-                            if (pieces[y2, x2] != null)//not empty box
+                            if (pieces[y2, x2] != null && pieces[y1, x1] != null)//not empty box
                                 if (pieces[y2, x2].isWhitePiece == pieces[y1, x1].isWhitePiece)//not same team
                                 {
                                     allowed = false;
@@ -470,7 +472,7 @@ public class Board : MonoBehaviour
 
     /// <summary>
     /// Shared by local, AI and remote moves. It removes the losers, moves the survivor, updates
-    /// arrBoard, checks for the end of the game, then flips the turn.
+    /// arrBoard, checks for the end of the game, then flips the turn if the game goes on.
     /// </summary>
     private void performMove(int[] moveSet)
     {
@@ -566,6 +568,11 @@ public class Board : MonoBehaviour
         else
             sm.PlayMove();
 
+        // The arrow marks only the opponent's last move, and it is drawn before the turn
+        // flips.
+        if (!isSetup && !isWhiteTurn)
+            ImageDirection(new Vector2(moveSet[1], moveSet[0]), new Vector2(moveSet[3], moveSet[2]));
+
         if (moveSet[4] == -1)
             whoWon(false);
         else if (moveSet[5] == -1)
@@ -574,13 +581,9 @@ public class Board : MonoBehaviour
             whoWon(false);
         else if (!isWhiteTurn && flagTimer2)
             whoWon(false);
-
-        if (!isSetup)
+        // After a result the turn does not flip, so whoWon's cleared isWhiteTurn stands.
+        else if (!isSetup)
         {
-            // The arrow marks only the opponent's last move, and it is drawn before the turn
-            // flips.
-            if (!isWhiteTurn)
-                ImageDirection(new Vector2(moveSet[1], moveSet[0]), new Vector2(moveSet[3], moveSet[2]));
             isWhiteTurn = !isWhiteTurn;
             if (isAI)
                 if (aim.AnalyzeMove(!isWhiteTurn, moveSet))

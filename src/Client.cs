@@ -29,6 +29,7 @@ public class Client : MonoBehaviour
     public bool ArrBoardNoUI;
     public string msgQueue;
     public string doubleSend;
+    private string unfinishedData = string.Empty;
 
     private List<string> pulledUsers = new List<string>();
 
@@ -74,6 +75,7 @@ public class Client : MonoBehaviour
         writer = null;
         stream = null;
         socket = null;
+        unfinishedData = string.Empty;
     }
 
     void Update()
@@ -89,11 +91,13 @@ public class Client : MonoBehaviour
 
     private string ReadData()
     {
-        // A single read can hold several '+'-terminated messages or only part of one;
-        // OnIncomingData splits them on '+' and drops the last, unterminated piece.
+        // A single read can hold several '+'-terminated messages or only part of one; the
+        // unterminated rest is kept and put in front of the next read.
         Byte[] bytes = new Byte[socket.ReceiveBufferSize];
         int length = stream.Read(bytes, 0, socket.ReceiveBufferSize);
-        return Encoding.ASCII.GetString(bytes, 0, length).Trim();
+        string data = unfinishedData + Encoding.ASCII.GetString(bytes, 0, length);
+        unfinishedData = data.Substring(data.LastIndexOf('+') + 1);
+        return data.Substring(0, data.LastIndexOf('+') + 1).Trim();
     }
 
     public void Send(string ev, string msg)
@@ -204,13 +208,13 @@ public class Client : MonoBehaviour
                         gm.CreateDialog(d[2] + " challenged you!",
                         delegate
                         {
-                            if (!socket.Connected)
+                            if (socket == null || !socket.Connected)
                                 return;
                             Send("accept|" + id + "|" + d[1]);
                             gm.StartGame(false);
                         }, delegate
                         {
-                            if (!socket.Connected)
+                            if (socket == null || !socket.Connected)
                                 return;
                             Send("decline|" + id + "|" + d[1]);
                             gm.DestroyDialog();
@@ -289,6 +293,9 @@ public class Client : MonoBehaviour
                     }
                 case "timer":
                     Send("conf|" + id + "|" + d[0]);
+                    gui = GameUI.Instance;
+                    if (gui == null)
+                        break;
                     gui.startTimer(d[4]);
                     break;
                 case "cancel":

@@ -132,7 +132,7 @@ public class GameManager : MonoBehaviour {
 
 						// Ticks are 100 ns, so this is whole seconds; e.g. 300 s away is over 295
 						// and schedules a reconnect.
-						if (Convert.ToInt16(diff/TimeSpan.TicksPerSecond) > 295) {
+						if (diff/TimeSpan.TicksPerSecond > 295) {
 							UpdateConnectionStatus("Server cannot be reached.");
 							willRecon = 2;
 						}
@@ -462,7 +462,7 @@ public class GameManager : MonoBehaviour {
 	}
 
 	public void MsgClick (string id, string userName) {
-		if (c.isAvailable(id) && c.socket.Connected) {
+		if (c.isAvailable(id) && c.socket != null && c.socket.Connected) {
 			CreateDialog ("Challenge " + userName + "?", delegate {
 				ChallengeUser (id);
 			}, delegate {
@@ -515,7 +515,7 @@ public class GameManager : MonoBehaviour {
 	}
 
 	private void ChallengeUser (string rcvr) {
-		if (!c.socket.Connected)
+		if (c.socket == null || !c.socket.Connected)
 			return;
 		
 		// The 8 tick bytes encode to 12 Base64 chars with one '=' pad, giving an 11-char room id
@@ -541,7 +541,7 @@ public class GameManager : MonoBehaviour {
 	}
 
 	private void Cancel (string room, string rcvr) {
-		if (!c.socket.Connected)
+		if (c.socket == null || !c.socket.Connected)
 			return;
 
 		c.Send ("cancel|" + c.id + "|" + room + "|" + rcvr);

@@ -105,8 +105,8 @@ public class GameUI : MonoBehaviour {
             if (status == GameStatus.Player2 && timeoutSeconds > 0) {
                 long subbedMilSecs = DateTime.UtcNow.Ticks - saveTick;
                 // Ticks are 100 ns, so dividing by 10,000,000 gives seconds, e.g. 30 s away leaves
-                // 121 - 30 = 91. Convert.ToInt16 throws past 32767 seconds.
-                timeoutSeconds = TWOMINS - System.Convert.ToInt16(subbedMilSecs / 10000000);
+                // 121 - 30 = 91.
+                timeoutSeconds = TWOMINS - subbedMilSecs / 10000000;
                 // Kept just above 1 so the countdown still runs one more tick and fires the
                 // timeout dialog.
                 if (timeoutSeconds <= 1) { timeoutSeconds = 1.1f; }
@@ -127,13 +127,13 @@ public class GameUI : MonoBehaviour {
 
                 // Fires once timeoutSeconds falls below 1; starting from 181 or 121 that is after
                 // a full 180 or 120 seconds.
-                if (intTimer == 0) {
+                if (intTimer <= 0) {
                     string s;
                     if (status != GameStatus.Player2) {
                         // ImReady means this side had sent its setup, so the opponent is the one
                         // late.
                         s = ImReady ? "Opponent did not finish setting up on time or may have been disconnected." : "Sorry, you did not finish setting up the board within the alotted time.";
-                        GetComponentInChildren<Button>().gameObject.SetActive(false);
+                        if (!ImReady) { GetComponentInChildren<Button>().gameObject.SetActive(false); }
                     } else {
                         s = b.isWhiteTurn ? "Sorry, time's up!" : "Opponent did not respond or may have been disconnected.";
                     }
@@ -179,12 +179,12 @@ public class GameUI : MonoBehaviour {
     public void startTimer(string msDiff) {
         // Only corrects a running clock, so after the result or a time-out it stays stopped.
         if (timeoutSeconds <= 0) { return; }
-        // Milliseconds held in a short, so values beyond 32767 throw.
-        short d = System.Convert.ToInt16(msDiff.Trim());
+        int d = System.Convert.ToInt32(msDiff.Trim());
         // Integer division, e.g. "2500" deducts 2 s and leaves 119.
         startTimer(System.Convert.ToInt16(d / 1000));
-        // Runs after the overload, so this saveTick always wins; 10,000 ticks per millisecond.
-        saveTick = DateTime.UtcNow.Ticks + (d * 10000);
+        // Runs after the overload, so this saveTick always wins: the turn began d ms ago, at
+        // 10,000 ticks per millisecond.
+        saveTick = DateTime.UtcNow.Ticks - (d * 10000L);
     }
     public void startTimer(short deductionInSeconds) {
         if (deductionInSeconds == 0) { saveTick = DateTime.UtcNow.Ticks; }

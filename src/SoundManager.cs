@@ -182,10 +182,10 @@ public class SoundManager : MonoBehaviour
 
     public void StartGameMusic()
     {
+        // The board beat has to end before the match music starts.
+        StopBeat();
         if (isMusic)
         {
-            // The board beat has to end before the match music starts.
-            StopBeat();
             Game = Instantiate(prefabGame).GetComponent<AudioSource>();
             Game.Play();
         }
@@ -198,7 +198,7 @@ public class SoundManager : MonoBehaviour
 
     public void StopGameMusic()
     {
-        if (isMusic && (Game != null))
+        if (Game != null)
         {
             Game.Stop();
             Destroy(Game.gameObject);
@@ -207,7 +207,7 @@ public class SoundManager : MonoBehaviour
 
     public void StopBeat()
     {
-        if (isMusic && (Beat != null))
+        if (Beat != null)
         {
             Beat.Stop();
             Destroy(Beat.gameObject);
@@ -231,9 +231,12 @@ public class SoundManager : MonoBehaviour
     {
         if (isFx)
         {
-            // Move is destroyed without a check, so BoardSetup must have run with effects on. Fire
-            // and Pm exist only after StartGameMusic.
-            Destroy(Move.gameObject);
+            // Move exists only if BoardSetup ran with effects on, Fire and Pm only after
+            // StartGameMusic with effects on.
+            if (Move != null)
+            {
+                Destroy(Move.gameObject);
+            }
             if (Fire != null)
             {
                 Destroy(Fire.gameObject);
@@ -305,7 +308,7 @@ public class SoundManager : MonoBehaviour
 
     public void PlayFire()
     {
-        if (isFx)
+        if (isFx && Fire != null)
         {
             Fire.Play();
         }
@@ -313,7 +316,7 @@ public class SoundManager : MonoBehaviour
 
     public void PlayMove()
     {
-        if (isFx)
+        if (isFx && Move != null)
         {
             Move.Play();
         }
@@ -321,7 +324,7 @@ public class SoundManager : MonoBehaviour
 
     public void PlayPm()
     {
-        if (isFx)
+        if (isFx && Pm != null)
         {
             Pm.Play();
         }

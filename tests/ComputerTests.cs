@@ -84,6 +84,8 @@ public class ComputerTests
 		p.Run("press READY", "drag 1 2 1 4");
 		Assert.Equal(1, Board.Instance.arrBoard[2][1]);
 		Assert.Contains("invalid user move", Play.Said());
+		p.Run("drag 1 3 1 2");
+		Assert.DoesNotContain("Exception", Play.Said());
 		p.Run("drag 0 2 0 3");
 		Assert.Equal(1, Board.Instance.arrBoard[3][0]);
 

@@ -54,6 +54,8 @@ public class MatchTests
 		Move(p, other, "0 3", "0 4", "0 3", "0 2");
 		p.Run("click 0 4", "click 0 5");
 		Assert.Contains("You win!", p.Show());
+		Assert.DoesNotContain("Last move", p.Show());
+		Assert.False(Board.Instance.isWhiteTurn);
 		Assert.True(other.Saw("You lose!"));
 		Assert.Equal(1, Board.Instance.arrBoard[5][0]);
 		Assert.Null(Board.Instance.pieces[4, 0]);
@@ -150,8 +152,8 @@ public class MatchTests
 		server.StartGame(p);
 
 		p.Run("click 0 2", "click 0 3");
-		server.Send("timer|9|Foe|ROOM|5000+timer|9|Foe|ROOM|30000+");
-		Assert.True(p.Shows("Timer: 1:3"));
+		server.Send("timer|9|Foe|ROOM|5000+timer|9|Foe|ROOM|40000+");
+		Assert.True(p.Shows("Timer: 1:2"));
 		Assert.Equal(2, server.Received().Split("conf|123|timer").Length);
 		server.Send("move|9|Foe|ROOM|2,0,3,0,1,0+move|9|Foe|ROOM|2,0,3,0,1,0+");
 		Assert.True(p.Until(() => Board.Instance.isWhiteTurn));
@@ -160,5 +162,18 @@ public class MatchTests
 		Assert.Equal(0, Board.Instance.arrBoard[5][8]);
 		Assert.NotNull(Board.Instance.pieces[4, 8]);
 		Assert.DoesNotContain("Exception", Play.Said());
+	}
+
+	[Fact]
+	public void ClientJoinsAMessageSplitOverTwoReadsAndSkipsATimerWithoutABoard()
+	{
+		using FakeServer server = new FakeServer();
+		Player p = Play.Start(port: server.Port, who: SwitchUser.Tope);
+		p.Run("press PLAY ONLINE");
+		Assert.True(p.Until(() => server.Received().Contains("login|")));
+		server.Send("timer|9|Foe|ROOM|500+chat|9|Foe|hi+chat|9|Foe|hel");
+		Assert.True(p.Shows("Foe : hi"));
+		server.Send("lo+");
+		Assert.True(p.Shows("Foe : hello"));
 	}
 }
