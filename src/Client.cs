@@ -96,8 +96,9 @@ public class Client : MonoBehaviour
         Byte[] bytes = new Byte[socket.ReceiveBufferSize];
         int length = stream.Read(bytes, 0, socket.ReceiveBufferSize);
         string data = unfinishedData + Encoding.ASCII.GetString(bytes, 0, length);
-        unfinishedData = data.Substring(data.LastIndexOf('+') + 1);
-        return data.Substring(0, data.LastIndexOf('+') + 1).Trim();
+        int end = data.LastIndexOf('+') + 1;
+        unfinishedData = data.Substring(end);
+        return data.Substring(0, end).Trim();
     }
 
     public void Send(string ev, string msg)
