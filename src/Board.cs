@@ -1,4 +1,3 @@
-using Facebook.Unity;
 using System;
 using System.Collections;
 using System.Linq;
@@ -220,7 +219,7 @@ public class Board : MonoBehaviour
 
             for (int i = 0; i < 4; i++)
             {
-                GameObject tempGlow = Instantiate(prefabGlow) as GameObject;
+                GameObject tempGlow = Instantiate(prefabGlow);
                 tempGlow.transform.SetParent(transform);
                 tempGlows[i] = tempGlow;
             }
@@ -246,7 +245,7 @@ public class Board : MonoBehaviour
         bool isWhite = (z < 3) ? true : false;
         // White prefabs use index value-1 (0-14); black prefabs use value+14 (15-29), which covers
         // the same 1-15 values.
-        GameObject go = Instantiate(isWhite ? prefabPieces[arrBoard[z][x] - 1] : prefabPieces[arrBoard[z][x] + 14]) as GameObject;
+        GameObject go = Instantiate(isWhite ? prefabPieces[arrBoard[z][x] - 1] : prefabPieces[arrBoard[z][x] + 14]);
         go.transform.SetParent(transform);
         Piece p = go.GetComponent<Piece>();
         p.isWhitePiece = isWhite;
@@ -316,7 +315,7 @@ public class Board : MonoBehaviour
     private void AvailableMove(int y, int x, int pos)
     {
         // pos picks one of four glow objects, so each direction reuses its own marker.
-        GameObject tempGlow = tempGlows[pos] as GameObject;
+        GameObject tempGlow = tempGlows[pos];
         tempGlow.transform.position = new Vector3(x + 0.5f, 0.46f, y + 0.5f);
     }
 
@@ -438,7 +437,7 @@ public class Board : MonoBehaviour
         {
             string[] movesetString = { ay.ToString(), ax.ToString(), by.ToString(), bx.ToString(), aVal.ToString(), bVal.ToString() };
             Send("move", gui.clientID + "|" + string.Join(",", movesetString));
-            gui.startTimer((short)0);
+            gui.startTimer(0);
         }
         performMove(o);
     }
@@ -460,7 +459,7 @@ public class Board : MonoBehaviour
         for (int i = 0; i < 4; i++)
             moveSet[i] = (i % 2 == 0) ? 7 - moveSet[i] : 8 - moveSet[i];//reflect board
 
-        gui.startTimer((short)0);
+        gui.startTimer(0);
         performMove(moveSet);
         Send("conf", gui.clientID + "|move");
     }
@@ -603,19 +602,19 @@ public class Board : MonoBehaviour
             // Dead local pieces fill rows behind the board, 8 to a row, from z = -1 backwards;
             // dead opponent pieces fill rows from z = 8 outward. For example the 10th white loss
             // (counter 9) lands at x 1, z -2.
-            p.transform.position = new Vector3(whiteDeadctr % 8, 0, -1 - Mathf.FloorToInt(whiteDeadctr / 8)) + PIECEOFFSET;
+            p.transform.position = new Vector3(whiteDeadctr % 8, 0, -1 - whiteDeadctr / 8) + PIECEOFFSET;
             whiteDeadctr++;
         }
         else
         {
-            p.transform.position = new Vector3(blackDeadctr % 8, 0, Mathf.FloorToInt(blackDeadctr / 8) + 8) + PIECEOFFSET;
+            p.transform.position = new Vector3(blackDeadctr % 8, 0, blackDeadctr / 8 + 8) + PIECEOFFSET;
             blackDeadctr++;
         }
     }
 
     private void ImageDirection(Vector2 fromPos, Vector2 toPos)//set arrow
     {
-        GameObject arrow = Instantiate(prefabArrow) as GameObject;
+        GameObject arrow = Instantiate(prefabArrow);
         arrow.transform.SetParent(transform);
         arrow.transform.position = new Vector3(fromPos.x + 0.5f, 0.46f, fromPos.y + 0.5f);
         arrow.transform.LookAt(new Vector3(toPos.x + 0.5f, 0.555f, toPos.y + 0.5f)); // Look forward first
@@ -644,7 +643,7 @@ public class Board : MonoBehaviour
         // sound
         sm.PlayFire();
         // explode
-        GameObject fire = Instantiate(prefabFire) as GameObject;
+        GameObject fire = Instantiate(prefabFire);
         fire.transform.SetParent(transform);
         fire.transform.position = new Vector3(x, 0, y + 0.3f) + PIECEOFFSET;
     }

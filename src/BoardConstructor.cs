@@ -1,10 +1,3 @@
-#region
-
-using UnityEngine;
-using UnityEngine.UI;
-
-#endregion
-
 public enum WhosTurn
 {
 	Start,

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using System.Net.Sockets;
 using UnityEngine.UI;
 using UnityEngine.Events;
 
@@ -520,7 +519,7 @@ public class GameManager : MonoBehaviour {
 		
 		// The 8 tick bytes encode to 12 Base64 chars with one '=' pad, giving an 11-char room id
 		// without '+' or '/'.
-		long ticks = System.DateTime.Now.Ticks;
+		long ticks = DateTime.Now.Ticks;
 		byte[] bytes = BitConverter.GetBytes(ticks);
 		string room = Convert.ToBase64String(bytes)
 			.Replace('+', '_')

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Collections.Generic;
@@ -179,9 +178,9 @@ public class GameUI : MonoBehaviour {
     public void startTimer(string msDiff) {
         // Only corrects a running clock, so after the result or a time-out it stays stopped.
         if (timeoutSeconds <= 0) { return; }
-        int d = System.Convert.ToInt32(msDiff.Trim());
+        int d = Convert.ToInt32(msDiff.Trim());
         // Integer division, e.g. "2500" deducts 2 s and leaves 119.
-        startTimer(System.Convert.ToInt16(d / 1000));
+        startTimer(Convert.ToInt16(d / 1000));
         // Runs after the overload, so this saveTick always wins: the turn began d ms ago, at
         // 10,000 ticks per millisecond.
         saveTick = DateTime.UtcNow.Ticks - (d * 10000L);
