@@ -178,7 +178,7 @@ public class Board : MonoBehaviour
             arrBoard[i] = new int[xBOARDLENGTH];
             // new int[] is already zero-filled, so this clear changes nothing for fresh rows.
             if (i > 2)
-                Array.Clear(arrBoard[i], 0, 9);
+                Array.Clear(arrBoard[i], 0, xBOARDLENGTH);
         }
 
         // The saved layout is 27 comma-separated values read row by row for rows 0-2, so the
@@ -189,7 +189,7 @@ public class Board : MonoBehaviour
             int[] tempArrBoard = strArrayBoard.Split(',').Select(int.Parse).ToArray();
             int tempctr = 0;
             for (int i = 0; i < 3; i++)
-                for (int j = 0; j < 9; j++)
+                for (int j = 0; j < xBOARDLENGTH; j++)
                 {
                     arrBoard[i][j] = tempArrBoard[tempctr];
                     tempctr++;
@@ -226,7 +226,7 @@ public class Board : MonoBehaviour
         }
         for (int i = from; i <= to; i++)
         {
-            for (int j = 0; j < 9; j++)
+            for (int j = 0; j < xBOARDLENGTH; j++)
             {
                 int pieceVal = arrBoard[i][j];
                 if (pieceVal > 0)//not empty
@@ -676,7 +676,7 @@ public class Board : MonoBehaviour
 
     private void FlipBlackPieces()
     {
-        for (int i = 0; i < 21; i++)
+        for (int i = 0; i < BlackPieces.Length; i++)
             BlackPieces[i].Rotate(0, 180, 0);
     }
 

@@ -103,9 +103,9 @@ public class GameUI : MonoBehaviour {
         if (homePressed) {
             if (status == GameStatus.Player2 && timeoutSeconds > 0) {
                 long subbedMilSecs = DateTime.UtcNow.Ticks - saveTick;
-                // Ticks are 100 ns, so dividing by 10,000,000 gives seconds, e.g. 30 s away leaves
+                // Ticks are 100 ns; whole seconds away are taken off, e.g. 30 s away leaves
                 // 121 - 30 = 91.
-                timeoutSeconds = TWOMINS - subbedMilSecs / 10000000;
+                timeoutSeconds = TWOMINS - subbedMilSecs / TimeSpan.TicksPerSecond;
                 // Kept just above 1 so the countdown still runs one more tick and fires the
                 // timeout dialog.
                 if (timeoutSeconds <= 1) { timeoutSeconds = 1.1f; }
@@ -181,9 +181,8 @@ public class GameUI : MonoBehaviour {
         int d = Convert.ToInt32(msDiff.Trim());
         // Integer division, e.g. "2500" deducts 2 s and leaves 119.
         startTimer(Convert.ToInt16(d / 1000));
-        // Runs after the overload, so this saveTick always wins: the turn began d ms ago, at
-        // 10,000 ticks per millisecond.
-        saveTick = DateTime.UtcNow.Ticks - (d * 10000L);
+        // Runs after the overload, so this saveTick always wins: the turn began d ms ago.
+        saveTick = DateTime.UtcNow.Ticks - (d * TimeSpan.TicksPerMillisecond);
     }
     public void startTimer(short deductionInSeconds) {
         if (deductionInSeconds == 0) { saveTick = DateTime.UtcNow.Ticks; }
