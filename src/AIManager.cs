@@ -141,15 +141,13 @@ public class AIManager : MonoBehaviour {
     /// </summary>
     void Update() {
         if (waitBeforeMove > 0.0f) {
-            float time = Time.deltaTime;
-            waitBeforeMove -= time;
+            waitBeforeMove -= Time.deltaTime;
             if (waitBeforeMove < 0.0f)
                 TryMove(true);
         }
         if (waitBeforeChat > 0.0f)
         {
-            float time = Time.deltaTime;
-            waitBeforeChat -= time;
+            waitBeforeChat -= Time.deltaTime;
             if (waitBeforeChat < 0.0f)
                 b.ChatAI(msg);
         }
@@ -1125,8 +1123,6 @@ public class AIManager : MonoBehaviour {
         int y = (int)v.y;
         int x = (int)v.x;
 
-        int moveMe = 1;
-
         if (specificValue > 0 && Pieces[y, x] != null) {
             if (specificValue == 1 && ((TargetAI)Pieces[y, x]).MinVal == 1) {
                 return 0;
@@ -1146,7 +1142,7 @@ public class AIManager : MonoBehaviour {
         if (x + 1 < 9 && Pieces[y, x + 1] != null && CheckIfthreat(y, x + 1, specificValue))
             return 0;
 
-        return moveMe;
+        return 1;
     }
     bool CheckIfthreat(int y, int x, int specificValue) {
         if (Pieces[y, x].pType == PieceType.Target) {

@@ -242,7 +242,7 @@ public class Board : MonoBehaviour
 
     private void GeneratePiece(int x, int z, int blackCtr)
     {
-        bool isWhite = (z < 3) ? true : false;
+        bool isWhite = z < 3;
         // White prefabs use index value-1 (0-14); black prefabs use value+14 (15-29), which covers
         // the same 1-15 values.
         GameObject go = Instantiate(isWhite ? prefabPieces[arrBoard[z][x] - 1] : prefabPieces[arrBoard[z][x] + 14]);
@@ -315,8 +315,7 @@ public class Board : MonoBehaviour
     private void AvailableMove(int y, int x, int pos)
     {
         // pos picks one of four glow objects, so each direction reuses its own marker.
-        GameObject tempGlow = tempGlows[pos];
-        tempGlow.transform.position = new Vector3(x + 0.5f, 0.46f, y + 0.5f);
+        tempGlows[pos].transform.position = new Vector3(x + 0.5f, 0.46f, y + 0.5f);
     }
 
     private void UpdatePieceDrag(Piece p)

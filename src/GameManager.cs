@@ -291,11 +291,7 @@ public class GameManager : MonoBehaviour {
 
 	public void StartGame(bool AI = false) {
 
-		if (AI) {
-			isAI = true;
-		} else {
-			isAI = false;
-		}
+		isAI = AI;
 		if (sm == null) {
 			sm = SoundManager.Instance;
 		}

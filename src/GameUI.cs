@@ -44,7 +44,7 @@ public class GameUI : MonoBehaviour {
 
         // Preference mode only when neither in a game room nor against the AI; it arranges and
         // saves a setup and hides chat, guide and timer.
-        isPlayerPref = gm.isGameRoom || isAI ? false : true;
+        isPlayerPref = !(gm.isGameRoom || isAI);
         if (isPlayerPref)
         {
             GetComponentInChildren<Button>().gameObject.SetActive(false);
@@ -335,7 +335,7 @@ public class GameUI : MonoBehaviour {
         if (input.text == string.Empty) { return; }
         // Online, the message is echoed and cleared only if the socket is connected; otherwise the
         // text stays for another try.
-        bool play = isAI ? true : c.socket != null && c.socket.Connected;
+        bool play = isAI || (c.socket != null && c.socket.Connected);
         Send("pm|" + clientID + "|" + input.text);
         if (play) {  PrintPM(clientName + " : " + input.text); input.text = string.Empty; placeHolder.text = "Type Message"; }
     }
@@ -394,7 +394,7 @@ public class GameUI : MonoBehaviour {
 
         // Any status text locks the board; an empty one unlocks it unless a panel, dialog or the
         // wait for the opponent still needs it locked.
-        bool turnOff = string.IsNullOrEmpty(txt) ? false : true;
+        bool turnOff = !string.IsNullOrEmpty(txt);
         if (!turnOff) {
             if (isGuideOpen || isChatOpen || DialogPrefab.activeSelf || status == GameStatus.Player1 && ImReady) { turnOff = true;  }
         }
@@ -412,7 +412,7 @@ public class GameUI : MonoBehaviour {
         if (DialogPrefab.activeSelf) {
             DialogPrefab.SetActive(false);
             // Input stays locked while waiting for the opponent's setup.
-            b.isInputDisabled = (status == GameStatus.Player1 && ImReady) ? true : false;
+            b.isInputDisabled = status == GameStatus.Player1 && ImReady;
         }
     }
 
