@@ -44,7 +44,7 @@ public class AIManager : MonoBehaviour {
     /// Set by LoopLunaAI so that the first FillTargets call of a pass clears AttackerList before it
     /// is rebuilt.
     /// </summary>
-    bool restartPreyList = false;
+    bool restartAttackerList = false;
 
     int myOrigVal = 0;
     const int MAXTARGETCOUNT = 4;
@@ -164,7 +164,7 @@ public class AIManager : MonoBehaviour {
     /// four layouts is picked at random for each row.
     /// </summary>
     void SetAIBoard() {
-        int[][][] MyJAGGED = new int[][][] {
+        int[][][] rowTemplates = new int[][][] {
             new int[][] {
                 new int[] {00, 00, 00, 09, 05, 10, 00, 00, 00},
                 new int[] {10, 00, 00, 00, 09, 00, 00, 00, 05},
@@ -191,21 +191,21 @@ public class AIManager : MonoBehaviour {
         int srcIndex = 0;
         while (pos > 4) {
             int randomIndex = UnityEngine.Random.Range(0, 4);
-            b.arrBoard[pos] = MyJAGGED[srcIndex][randomIndex];
+            b.arrBoard[pos] = rowTemplates[srcIndex][randomIndex];
             pos--;
             srcIndex++;
         }
 
         // This runs half of the time. The piece of value 14 in row 5 swaps places with a random
         // cell in row 6. If that cell holds 15, no swap is made.
-        int randomizeFlag = UnityEngine.Random.Range(0, 2);
-        if (randomizeFlag > 0) {
-            int heneralPos = Array.IndexOf(b.arrBoard[5], 14);
+        int swapSpy = UnityEngine.Random.Range(0, 2);
+        if (swapSpy > 0) {
+            int spyPos = Array.IndexOf(b.arrBoard[5], 14);
             int rnd = UnityEngine.Random.Range(0, 9);
             if (b.arrBoard[6][rnd] == 15)
                 return;
 
-            b.arrBoard[5][heneralPos] = b.arrBoard[6][rnd];
+            b.arrBoard[5][spyPos] = b.arrBoard[6][rnd];
             b.arrBoard[6][rnd] = 14;
 
         }
@@ -225,44 +225,44 @@ public class AIManager : MonoBehaviour {
         }
 
 
-        int[][] jagArray = b.arrBoard;
-        // One counter serves both sides. Own ordinary pieces take the value before it is
+        int[][] arrBoard = b.arrBoard;
+        // One counter serves both sides. Own ordinary pieces take the pieceVal before it is
         // incremented, and targets take it after, so the numbering ranges of the two sides can
         // overlap.
         int targetIndex = 0;
-        int spyIndex;
+        int pieceId;
         LunaAI newPiece;
         for (int y = 0; y < 8; y++) {
             for (int x = 0; x < 9; x++) {
-                int pieceType = jagArray[y][x];
-                if (pieceType != 0) {
+                int pieceVal = arrBoard[y][x];
+                if (pieceVal != 0) {
                     if (y > 4) {
-                        switch (pieceType) {
+                        switch (pieceVal) {
                             case 13:
-                                spyIndex = HENERAL;
+                                pieceId = HENERAL;
                                 break;
                             case 14:
                                 if (SPY1 == 0)
-                                    spyIndex = SPY1 = 103;
+                                    pieceId = SPY1 = 103;
                                 else
-                                    spyIndex = SPY2;
+                                    pieceId = SPY2;
                                 break;
                             case 15:
-                                spyIndex = LUNAFLAG;
+                                pieceId = LUNAFLAG;
                                 break;
                             default:
-                                spyIndex = targetIndex++;
+                                pieceId = targetIndex++;
                                 break;
                         }
 
-                        newPiece = new LunaAI(new Vector2(x, y), pieceType, spyIndex, billyFoFlag);
+                        newPiece = new LunaAI(new Vector2(x, y), pieceVal, pieceId, billyFoFlag);
                         Pieces[y, x] = newPiece;
                         LunaList.Add(newPiece);
 
                     }
                     else {
                         ++targetIndex;
-                        GuessList.Add(pieceType);
+                        GuessList.Add(pieceVal);
                         TargetAI newTarget = new TargetAI(new Vector2(x, y), targetIndex);
                         Pieces[y, x] = newTarget;
                         TargetList.Add(newTarget);
@@ -319,8 +319,8 @@ public class AIManager : MonoBehaviour {
         l.targets.Clear();
 
 
-        if (restartPreyList) {
-            restartPreyList = false;
+        if (restartAttackerList) {
+            restartAttackerList = false;
             AttackerList.Clear();
         }
 
@@ -463,7 +463,7 @@ public class AIManager : MonoBehaviour {
     /// choice, because those choices read the results.
     /// </summary>
     void LoopLunaAI() {
-        restartPreyList = true;
+        restartAttackerList = true;
         int lunaCount = LunaList.Count;
         LunaAI l;
         for (int i = 0; i < lunaCount; i++) {
@@ -653,29 +653,29 @@ public class AIManager : MonoBehaviour {
 
         IComparer myComparer = new lunaOrder();
 
-        int targetCount = t.trackers.Count;
-        LunaAI[] targetArr = t.trackers.ToArray();
+        int trackerCount = t.trackers.Count;
+        LunaAI[] trackerArr = t.trackers.ToArray();
 
 
-        int[] keys = new int[targetCount];
-        for (int i = 0; i < targetCount; i++) {
-            targetArr[i].comp = t.position;
+        int[] keys = new int[trackerCount];
+        for (int i = 0; i < trackerCount; i++) {
+            trackerArr[i].comp = t.position;
             keys[i] = i + 1;
         }
-        Array.Sort(targetArr, keys, myComparer);
+        Array.Sort(trackerArr, keys, myComparer);
 
 
-        LunaAI target;
+        LunaAI tracker;
         LunaAI prevHiNear = null;
-        for (int i = 0; i < targetCount; i++) {
-            target = targetArr[i];
-            int distance = GetDistance(target.position, t.position);
+        for (int i = 0; i < trackerCount; i++) {
+            tracker = trackerArr[i];
+            int distance = GetDistance(tracker.position, t.position);
             if (distance == 1) {
-                if (target.Id == LUNAFLAG) {
-                    prevHiNear = target;
+                if (tracker.Id == LUNAFLAG) {
+                    prevHiNear = tracker;
                 } else {
                     if (lastChased == LUNAFLAG) {
-                        TryMove(target.position, t.position, UnityEngine.Random.Range(4f, 5f));
+                        TryMove(tracker.position, t.position, UnityEngine.Random.Range(4f, 5f));
                         return true;
                     }
                 }
@@ -1003,8 +1003,8 @@ public class AIManager : MonoBehaviour {
     bool CheckEatFlag() {
         if (isFlagIdentified) {
             List<LunaAI> flagTrackers = TargetList.Find(delegate (TargetAI x) { return x.Id == TARGETFLAG; }).trackers;
-            int flagTrackerCout = flagTrackers.Count;
-            for (int i = 0; i < flagTrackerCout; i++) {
+            int flagTrackerCount = flagTrackers.Count;
+            for (int i = 0; i < flagTrackerCount; i++) {
                 LunaAI l = flagTrackers[i];
                 if (l.nearestTargetDistance == 1 && l.targets[0].Id == TARGETFLAG) {
                     return true;

@@ -21,7 +21,7 @@ public class Board : MonoBehaviour
     /// </summary>
     public int[][] arrBoard = new int[8][];
 
-    private GameObject tempArrow;
+    private GameObject lastMoveArrow;
     private GameUI gui;
     private int whiteDeadctr;
     private int blackDeadctr;
@@ -39,7 +39,7 @@ public class Board : MonoBehaviour
     private int yBOARDLENGTH = 8;
     private Piece selectedPiece;
 
-    private GameObject[] tempGlows = new GameObject[4];
+    private GameObject[] moveGlows = new GameObject[4];
     /// <summary>
     /// Index order matches the order in which SetRowPieces finds nonzero cells in rows 5-7, so
     /// FlipBlackPieces expects exactly 21 of them.
@@ -51,7 +51,7 @@ public class Board : MonoBehaviour
     public bool isWhiteTurn = true;
     private Piece pcSlowMove;
     private Client c;
-    private bool flagTimer1, flagTimer2, attackerDead, defenderDead;
+    private bool opponentFlagHome, ownFlagHome, attackerDead, defenderDead;
     public bool isSwipe;
     private Vector2 startClick;
     public bool isSetup;
@@ -219,9 +219,9 @@ public class Board : MonoBehaviour
 
             for (int i = 0; i < 4; i++)
             {
-                GameObject tempGlow = Instantiate(prefabGlow);
-                tempGlow.transform.SetParent(transform);
-                tempGlows[i] = tempGlow;
+                GameObject glow = Instantiate(prefabGlow);
+                glow.transform.SetParent(transform);
+                moveGlows[i] = glow;
             }
         }
         for (int i = from; i <= to; i++)
@@ -315,7 +315,7 @@ public class Board : MonoBehaviour
     private void AvailableMove(int y, int x, int pos)
     {
         // pos picks one of four glow objects, so each direction reuses its own marker.
-        tempGlows[pos].transform.position = new Vector3(x + 0.5f, 0.46f, y + 0.5f);
+        moveGlows[pos].transform.position = new Vector3(x + 0.5f, 0.46f, y + 0.5f);
     }
 
     private void UpdatePieceDrag(Piece p)
@@ -373,8 +373,8 @@ public class Board : MonoBehaviour
 
         if (allowed && selectedPiece != null)
         {
-            if (tempArrow != null)
-                Destroy(tempArrow);
+            if (lastMoveArrow != null)
+                Destroy(lastMoveArrow);
             int fromVal = arrBoard[y1][x1];
             int toVal = arrBoard[y2][x2];
             // Reaching the far row with the flag is a win. For the AI's own turn the goal row is
@@ -479,15 +479,16 @@ public class Board : MonoBehaviour
         if (!isWhiteTurn)
             selectedPiece = pieces[moveSet[0], moveSet[1]];
 
-        // The flag has reached its goal row. The win is not given now; the flagTimer flags let the
-        // other side reply for one turn, and the result is checked after that reply.
+        // The flag has reached its goal row. The win is not given now; opponentFlagHome and
+        // ownFlagHome let the other side reply for one turn, and the result is checked after that
+        // reply.
         if (moveSet[5] == -2)
         {//victory
             moveSet[5] = 0;
             if (!isWhiteTurn)
-                flagTimer1 = true;
+                opponentFlagHome = true;
             else
-                flagTimer2 = true;
+                ownFlagHome = true;
         }
 
         bool moveAllowed = true;
@@ -569,15 +570,15 @@ public class Board : MonoBehaviour
         // The arrow marks only the opponent's last move, and it is drawn before the turn
         // flips.
         if (!isSetup && !isWhiteTurn)
-            ImageDirection(new Vector2(moveSet[1], moveSet[0]), new Vector2(moveSet[3], moveSet[2]));
+            SetArrow(new Vector2(moveSet[1], moveSet[0]), new Vector2(moveSet[3], moveSet[2]));
 
         if (moveSet[4] == -1)
             whoWon(false);
         else if (moveSet[5] == -1)
             whoWon(true);
-        else if (isWhiteTurn && flagTimer1)
+        else if (isWhiteTurn && opponentFlagHome)
             whoWon(false);
-        else if (!isWhiteTurn && flagTimer2)
+        else if (!isWhiteTurn && ownFlagHome)
             whoWon(false);
         // After a result the turn does not flip, so whoWon's cleared isWhiteTurn stands.
         else if (!isSetup)
@@ -591,7 +592,7 @@ public class Board : MonoBehaviour
         if (!isSetup)
             //cancel glow
             for (int i = 0; i < 4; i++)
-                tempGlows[i].transform.position = Vector3.zero;
+                moveGlows[i].transform.position = Vector3.zero;
     }
 
     private void RemoveFromBoard(Piece p)
@@ -611,14 +612,14 @@ public class Board : MonoBehaviour
         }
     }
 
-    private void ImageDirection(Vector2 fromPos, Vector2 toPos)//set arrow
+    private void SetArrow(Vector2 fromPos, Vector2 toPos)
     {
         GameObject arrow = Instantiate(prefabArrow);
         arrow.transform.SetParent(transform);
         arrow.transform.position = new Vector3(fromPos.x + 0.5f, 0.46f, fromPos.y + 0.5f);
         arrow.transform.LookAt(new Vector3(toPos.x + 0.5f, 0.555f, toPos.y + 0.5f)); // Look forward first
         arrow.transform.Rotate(new Vector3(-90, 0, 0)); // Then rotate 90 degree to look up
-        tempArrow = arrow;
+        lastMoveArrow = arrow;
 
     }
 
@@ -726,7 +727,7 @@ public class Board : MonoBehaviour
         selectedPiece = null;
         if (!isSetup)//cancel drag
             for (int i = 0; i < 4; i++)
-                tempGlows[i].transform.position = Vector3.zero;
+                moveGlows[i].transform.position = Vector3.zero;
     }
 
     /// <summary>

@@ -446,11 +446,11 @@ public class GameManager : MonoBehaviour {
 			return;
 
 		// Connected is read before sending, so the text is kept for retry if the socket was down.
-		bool tr = c.socket != null && c.socket.Connected;
+		bool isConnected = c.socket != null && c.socket.Connected;
 		// '|' separates command fields, so it and '+' become spaces.
 		c.Send("chat|" + c.id + "|" + input.text.Replace('|',' ').Replace('+', ' '));
 
-		if (tr) {
+		if (isConnected) {
 			input.text = string.Empty;
 			placeHolder.text = "Type Message";
 		}

@@ -102,10 +102,10 @@ public class GameUI : MonoBehaviour {
         // deltaTime does not cover time spent away, so a running turn clock is rebuilt from saveTick.
         if (homePressed) {
             if (status == GameStatus.Player2 && timeoutSeconds > 0) {
-                long subbedMilSecs = DateTime.UtcNow.Ticks - saveTick;
+                long ticksAway = DateTime.UtcNow.Ticks - saveTick;
                 // Ticks are 100 ns; whole seconds away are taken off, e.g. 30 s away leaves
                 // 121 - 30 = 91.
-                timeoutSeconds = TWOMINS - subbedMilSecs / TimeSpan.TicksPerSecond;
+                timeoutSeconds = TWOMINS - ticksAway / TimeSpan.TicksPerSecond;
                 // Kept just above 1 so the countdown still runs one more tick and fires the
                 // timeout dialog.
                 if (timeoutSeconds <= 1) { timeoutSeconds = 1.1f; }
@@ -127,20 +127,20 @@ public class GameUI : MonoBehaviour {
                 // Fires once timeoutSeconds falls below 1; starting from 181 or 121 that is after
                 // a full 180 or 120 seconds.
                 if (intTimer <= 0) {
-                    string s;
+                    string msg;
                     if (status != GameStatus.Player2) {
                         // ImReady means this side had sent its setup, so the opponent is the one
                         // late.
-                        s = ImReady ? "Opponent did not finish setting up on time or may have been disconnected." : "Sorry, you did not finish setting up the board within the alotted time.";
+                        msg = ImReady ? "Opponent did not finish setting up on time or may have been disconnected." : "Sorry, you did not finish setting up the board within the alotted time.";
                         if (!ImReady) { GetComponentInChildren<Button>().gameObject.SetActive(false); }
                     } else {
-                        s = b.isWhiteTurn ? "Sorry, time's up!" : "Opponent did not respond or may have been disconnected.";
+                        msg = b.isWhiteTurn ? "Sorry, time's up!" : "Opponent did not respond or may have been disconnected.";
                     }
-                    s += "\nGo back to lobby?";
+                    msg += "\nGo back to lobby?";
 
                     // Stopping first keeps the dialog from being raised again on later frames.
                     stopTimer();
-                    SetDialog(s, () => { Send("end|" + clientID); BackToGameRooms(); },
+                    SetDialog(msg, () => { Send("end|" + clientID); BackToGameRooms(); },
                         () => { GameEnds(); }, "YES", "NO", false);
                 }
             }
@@ -335,9 +335,9 @@ public class GameUI : MonoBehaviour {
         if (input.text == string.Empty) { return; }
         // Online, the message is echoed and cleared only if the socket is connected; otherwise the
         // text stays for another try.
-        bool play = isAI || (c.socket != null && c.socket.Connected);
+        bool echo = isAI || (c.socket != null && c.socket.Connected);
         Send("pm|" + clientID + "|" + input.text);
-        if (play) {  PrintPM(clientName + " : " + input.text); input.text = string.Empty; placeHolder.text = "Type Message"; }
+        if (echo) {  PrintPM(clientName + " : " + input.text); input.text = string.Empty; placeHolder.text = "Type Message"; }
     }
 
     TouchScreenKeyboard keyboard; //for devices that support touchscreen keyboard

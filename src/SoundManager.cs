@@ -108,9 +108,9 @@ public class SoundManager : MonoBehaviour
     /// <summary>
     /// Passing true selects tap. The choice is saved as 1 for swipe and 0 for tap.
     /// </summary>
-    public void ToggleSwipeTap(bool isTAp)
+    public void ToggleSwipeTap(bool isTap)
     {
-        isSwipe = !isTAp;
+        isSwipe = !isTap;
 
         if (isSwipe)
         {
