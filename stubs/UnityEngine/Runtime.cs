@@ -79,7 +79,7 @@ namespace UnityEngine
             if (file == null || !File.Exists(file))
                 return;
             foreach (KeyValuePair<string, JsonElement> kv in JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(file)))
-                values[kv.Key] = kv.Value.ValueKind == JsonValueKind.Number ? kv.Value.GetInt32() : (object)kv.Value.GetString();
+                values[kv.Key] = kv.Value.ValueKind == JsonValueKind.Number ? kv.Value.GetInt32() : kv.Value.GetString();
         }
 
         public static bool HasKey(string key) { return values.ContainsKey(key); }
