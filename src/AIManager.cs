@@ -226,7 +226,7 @@ public class AIManager : MonoBehaviour {
 
 
         int[][] arrBoard = b.arrBoard;
-        // One counter serves both sides. Own ordinary pieces take the pieceVal before it is
+        // One counter serves both sides. Own ordinary pieces take the value before it is
         // incremented, and targets take it after, so the numbering ranges of the two sides can
         // overlap.
         int targetIndex = 0;
